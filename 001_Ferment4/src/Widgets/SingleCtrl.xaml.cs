@@ -1,0 +1,186 @@
+using Ferment4Core;
+using Ferment4Data;
+using Ferment4Data.Models;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Collections.Concurrent;
+
+namespace Ferment4.Widgets
+{
+    /// <summary>
+    /// SingleCtrl.xaml 的交互逻辑
+    /// </summary>
+    public partial class SingleCtrl : Window
+    {
+        private  System.Windows.Threading.DispatcherTimer mTimer;
+
+        private FermentModel mFerment;
+        double pX;
+        double pY;
+        double pWidth;
+        double pHight;
+        public SingleCtrl(FermentModel ferment)
+        {
+            mFerment = ferment;
+            InitializeComponent();
+            vTitle.Text = string.Format("控制-{0}号", mFerment.No);
+        }
+        public void SetP(double x, double y, double w, double h)
+        {
+            pX = x;
+            pY = y;
+            pWidth = w;
+            pHight = h;
+        }
+        private void changeP()
+        {
+            this.Left = pX + pWidth - this.Width-20;
+            this.Top = pY + pHight - this.Height-20;
+        }
+
+        private void vClose_Click(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+            this.Close();
+        }
+        private void vTop_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DragMove();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            changeP();
+            updateView();
+            mTimer = new System.Windows.Threading.DispatcherTimer();
+            mTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
+            mTimer.Tick += new EventHandler((w, t) =>
+            {
+                updateView();
+            });
+            mTimer.Start();
+        }
+
+        private void updateView()
+        {
+            try
+            {
+                var dict = mFerment.SwitchDict;
+                vWater.IsChecked = DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(dict["WATER"]);
+                vBackflow.IsChecked = DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(dict["REFLUX"]);
+                vOut.IsChecked = DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(dict["OUT"]);
+                vTransport.IsChecked = DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(dict["TRANSPORT"]);
+                vPump.IsChecked = DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(dict["PUMP"]);
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void vWater_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["WATER"]))
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["WATER"]);
+                }
+                else
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["WATER"]);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void vOut_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["OUT"]))
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["OUT"]);
+                }
+                else
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["OUT"]);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void vBackflow_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["REFLUX"]))
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["REFLUX"]);
+                }
+                else
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["REFLUX"]);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void vPump_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["PUMP"]))
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["PUMP"]);
+                }
+                else
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["PUMP"]);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void vTransport_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["TRANSPORT"]))
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["TRANSPORT"]);
+                }
+                else
+                {
+                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["TRANSPORT"]);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (mTimer != null)
+            {
+                mTimer.Stop();
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ferment4Core.Auto
+{
+    public enum AutoKind
+    {
+        None,
+        MakeFerment
+    }
+}

@@ -69,7 +69,9 @@ namespace Ferment4Data
         public static bool CanDel(int id)
         {
             var db = GetDb();
-            return true;
+            return db.Queryable<FermentModel>()
+                .Where(t => t.CtrlId == id || t.ScaleId == id || t.CollectorId == id)
+                .Count() == 0;
         }
     }
 }

@@ -30,6 +30,17 @@ namespace Ferment4Device
             Port.BaudRate = DEFAULT_BAUD;
         }
 
+        /// <summary>
+        /// 调试时通过日志报告发送的命令及结果
+        /// </summary>
+        private void debugLog(string command, bool isSuccess)
+        {
+            if (IsDebug)
+            {
+                SendLog(string.Format("{0}：{1}", command, isSuccess ? "成功" : "失败"));
+            }
+        }
+
         public bool GetNumStatus (int num)
         {
             return mNumStatus.ContainsKey(num) && mNumStatus[num];
@@ -70,6 +81,7 @@ namespace Ferment4Device
                     }
                 }
                 IsFault = !isSuccess;
+                debugLog("打开" + num, isSuccess);
                 return isSuccess;
             }
         }
@@ -105,6 +117,7 @@ namespace Ferment4Device
                     }
                 }
                 IsFault = !isSuccess;
+                debugLog("关闭" + num, isSuccess);
                 return isSuccess;
             }
         }
@@ -139,6 +152,7 @@ namespace Ferment4Device
                     }
                 }
                 IsFault = !isSuccess;
+                debugLog("全部关闭", isSuccess);
                 return isSuccess;
             }
         }
@@ -181,6 +195,7 @@ namespace Ferment4Device
                     }
                 }
                 IsFault = !isSuccess;
+                debugLog("全部打开", isSuccess);
                 return isSuccess;
             }
         }
@@ -195,6 +210,7 @@ namespace Ferment4Device
             lock (this)
             {
                 bool isOpen = false;
+                bool isSuccess = false;
                 if (IsConnect)
                 {
                     try
@@ -206,12 +222,14 @@ namespace Ferment4Device
                         {
                             isOpen = true;
                         }
+                        isSuccess = true;
                     }
                     catch (Exception)
                     {
                         TimeoutError++;
                     }
                 }
+                debugLog("查询" + num, isSuccess);
                 return isOpen;
             }
         }

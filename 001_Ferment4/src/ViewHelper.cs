@@ -78,12 +78,12 @@ namespace Ferment4
             string result = string.Empty;
             switch (kind)
             {
-                // Any AutoKind other than None or Make falls to default and returns an empty
+                // Any AutoKind other than None or MakeFerment falls to default and returns an empty
                 // string.
                 case AutoKind.None:
                     result = "无";
                     break;
-                case AutoKind.Make:
+                case AutoKind.MakeFerment:
                     result = "制作发酵水";
                     break;
                 default:
@@ -103,7 +103,7 @@ namespace Ferment4
             switch (autoType)
             {
                 // 0 is the only mapped timing type and gets the same name that GetAutoName gives
-                // AutoKind.Make.
+                // AutoKind.MakeFerment.
                 case 0:
                     result = "制作发酵水";
                     break;
@@ -136,7 +136,7 @@ namespace Ferment4
                 case MakeFermentAutoStep.Transport:
                     result = "输送";
                     break;
-                case MakeFermentAutoStep.End:
+                case MakeFermentAutoStep.Stop:
                     result = "结束";
                     break;
                 default:

@@ -4,7 +4,7 @@ using Ferment4Data.Models;
 namespace Ferment4Core
 {
     /// <summary>
-    /// 一个发酵罐的任务：手动操作、搅拌、加热和自动温控
+    /// 一个发酵罐的任务：手动操作、自动功能、定时、自动搅拌、加热和自动温控
     /// </summary>
     public class FermentTask
     {
@@ -12,6 +12,9 @@ namespace Ferment4Core
         {
             Data = data;
             OptJob = new OptJob(this);
+            AutoJob = new AutoJob(this);
+            TimingJob = new TimingJob(this);
+            StirJob = new StirJob(this);
         }
 
         /// <summary>
@@ -25,6 +28,12 @@ namespace Ferment4Core
         internal object Lock { get; } = new object();
 
         public OptJob OptJob { get; private set; }
+
+        public AutoJob AutoJob { get; private set; }
+
+        public TimingJob TimingJob { get; private set; }
+
+        public StirJob StirJob { get; private set; }
 
         /// <summary>
         /// 手动操作运行中
@@ -60,6 +69,9 @@ namespace Ferment4Core
             lock (Lock)
             {
                 OptJob.Run();
+                TimingJob.Run();
+                AutoJob.Run();
+                StirJob.Run();
                 autoHot();
             }
         }
@@ -69,6 +81,10 @@ namespace Ferment4Core
         {
             lock (Lock)
             {
+                if (AutoJob.IsRunning)
+                {
+                    return "自动功能运行中";
+                }
                 if (IsManualRunning)
                 {
                     return "其他操作运行中";

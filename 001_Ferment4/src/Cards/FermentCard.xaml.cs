@@ -133,7 +133,7 @@ namespace Ferment4.Cards
                         if (ferment != null)
                         {
                             var nextStr = string.Empty;
-                            if (ferment.Step == MakeFermentAutoStep.DropInWater && ferment.NextTime != DateTime.MinValue)
+                            if (ferment.Step == MakeFermentAutoStep.Mix && ferment.NextTime != DateTime.MinValue)
                             {
                                 nextStr = "[" + ferment.NextTime.ToString("HH:mm:ss") + "]";
                             }

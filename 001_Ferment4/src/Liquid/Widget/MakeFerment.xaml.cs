@@ -4,7 +4,7 @@
  * should call SetP with its own position and size before the window loads, because on Loaded the
  * window places itself in the bottom-right of that area and then loads the page defaults. Start
  * checks capacity, finds the running task by the model's Id, saves the page history and asks the
- * task to start a Make job, closing only when no message comes back.
+ * task to start a MakeFerment job, closing only when no message comes back.
  */
 using Ferment4;
 using Ferment4.Pages;
@@ -136,7 +136,7 @@ namespace Liquid.Widget
 
                 // A null or empty result means the job started and the dialog closes; any other
                 // text is shown and the dialog stays open so the operator can change the settings.
-                string result = task.AutoJob.StartAuto(AutoKind.Make, autoData);
+                string result = task.AutoJob.StartAuto(AutoKind.MakeFerment, autoData);
                 if (!string.IsNullOrEmpty(result))
                 {
                     DmUI.Toast.Show(result);

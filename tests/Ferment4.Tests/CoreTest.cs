@@ -23,6 +23,8 @@ namespace Ferment4.Tests
 
         public CoreTest()
         {
+            // Nothing listens on port 1 of this machine.
+            NetManager.ServerUrl = "http://127.0.0.1:1/register";
             CoreManager.Start();
             foreach (var com in ComData.GetList())
             {

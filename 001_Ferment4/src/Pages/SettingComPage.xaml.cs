@@ -1,7 +1,5 @@
 using Ferement4.Widgets;
 using Ferment4.Cards;
-using DmUI.Style;
-using DmUI.Controls;
 using Ferment4Data;
 using Ferment4Data.Models;
 using System;

@@ -1,4 +1,3 @@
-using DmUI.Widgets;
 using System.Windows.Controls;
 
 namespace Ferment4.Pages

@@ -96,6 +96,24 @@ namespace Ferment4.Tests
         }
 
         [Fact]
+        public void ANewTankGetsItsTaskAndItsPhAddressIsReadAfterUpdateCollector()
+        {
+            var tank = FermentData.MakeOne();
+            tank.No = 3;
+            tank.CtrlId = Tank.CtrlId;
+            tank.ScaleId = Tank.ScaleId;
+            tank.CollectorId = Tank.CollectorId;
+            tank.PhAddr = 9;
+            FermentData.ToAdd(tank);
+            WaitFor(() => TaskManager.Tasks.ContainsKey(tank.Id));
+
+            var collector = DeviceManager.GetCollector(Tank.CollectorId);
+            Assert.False(collector.Value.ContainsKey(9));
+            DeviceManager.UpdateCollector();
+            WaitFor(() => collector.Value.ContainsKey(9));
+        }
+
+        [Fact]
         public void TheRelayBoardLogsItsCommandsOnlyWhileDebugging()
         {
             var log = new List<string>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Devices;
 using Ferment4Core;
 using Ferment4Data;
@@ -34,25 +35,28 @@ namespace Ferment4.Tests
             }
         }
 
+        /// <summary>
+        /// Points the core's port at one end of a new pair and returns the other end.
+        /// </summary>
+        private string connect(int comId)
+        {
+            var pair = ptyPair();
+            var com = ComData.GetList().Single(c => c.Id == comId);
+            com.Com = pair[1];
+            ComData.ToEdit(com);
+            DeviceManager.GetCom(comId).ImitateMode = false;
+            DeviceManager.UpdateCom();
+            return pair[0];
+        }
+
         [Fact]
         public void RelayChannelsWeightAndPhGoThroughTheSerialPorts()
         {
-            var relay = new Relay();
             var scale = new Scale();
             var collector = new PhCollector();
-            var devices = new Dictionary<int, SimDevice>() { { Tank.CtrlId, relay }, { Tank.ScaleId, scale }, { Tank.CollectorId, collector } };
-            foreach (var com in ComData.GetList())
-            {
-                if (devices.TryGetValue(com.Id, out var device))
-                {
-                    var pair = ptyPair();
-                    device.Serve(pair[0]);
-                    com.Com = pair[1];
-                    ComData.ToEdit(com);
-                    DeviceManager.GetCom(com.Id).ImitateMode = false;
-                }
-            }
-            DeviceManager.UpdateCom();
+            new Relay().Serve(connect(Tank.CtrlId));
+            scale.Serve(connect(Tank.ScaleId));
+            collector.Serve(connect(Tank.CollectorId));
             WaitFor(() => Relay.IsConnect);
 
             var stir = Tank.SwitchDict[FermentData.CODE_STIR];
@@ -70,6 +74,16 @@ namespace Ferment4.Tests
             collector.SetValue(Tank.PhAddr, 6.5, 30.2);
             var values = DeviceManager.GetCollector(Tank.CollectorId).Value;
             WaitFor(() => values[Tank.PhAddr][0] == 6.5 && values[Tank.PhAddr][1] == 30.2);
+        }
+
+        [Fact]
+        public void ARelayBoardThatDoesNotAnswerCountsATimeoutAndIsFaulty()
+        {
+            connect(Tank.CtrlId);
+            WaitFor(() => Relay.IsConnect);
+            Assert.False(Relay.OpenNum(1));
+            Assert.True(Relay.IsFault);
+            Assert.True(Relay.TimeoutError > 0);
         }
     }
 }

@@ -167,6 +167,27 @@ namespace SqlSugar
         {
             cmd.Parameters.AddWithValue(name, value ?? DBNull.Value);
         }
+
+        /* 在一个事务里对每一行执行sql，参数@v0、@v1…依次取columns的值 */
+        public static int ExecuteEach<T>(SqliteConnection conn, List<T> list, List<PropertyInfo> columns, string sql)
+        {
+            int count = 0;
+            using (var tran = conn.BeginTransaction())
+            {
+                foreach (var one in list)
+                {
+                    var cmd = conn.CreateCommand();
+                    cmd.CommandText = sql;
+                    for (int i = 0; i < columns.Count; i++)
+                    {
+                        AddParameter(cmd, "@v" + i, columns[i].GetValue(one));
+                    }
+                    count += cmd.ExecuteNonQuery();
+                }
+                tran.Commit();
+            }
+            return count;
+        }
     }
 
     public class SugarCodeFirst
@@ -428,25 +449,10 @@ namespace SqlSugar
         private int insert(SqliteConnection conn)
         {
             var table = TableInfo.Of(typeof(T));
-            var columns = table.Columns.Where(c => !c.Column.IsIdentity).ToList();
-            int count = 0;
-            using (var tran = conn.BeginTransaction())
-            {
-                foreach (var one in mList)
-                {
-                    var cmd = conn.CreateCommand();
-                    cmd.CommandText = "INSERT INTO " + TableInfo.Quote(table.Name)
-                        + " (" + string.Join(", ", columns.Select(c => TableInfo.Quote(c.Property.Name))) + ")"
-                        + " VALUES (" + string.Join(", ", columns.Select((c, i) => "@v" + i)) + ")";
-                    for (int i = 0; i < columns.Count; i++)
-                    {
-                        TableInfo.AddParameter(cmd, "@v" + i, columns[i].Property.GetValue(one));
-                    }
-                    count += cmd.ExecuteNonQuery();
-                }
-                tran.Commit();
-            }
-            return count;
+            var columns = table.Columns.Where(c => !c.Column.IsIdentity).Select(c => c.Property).ToList();
+            return TableInfo.ExecuteEach(conn, mList, columns, "INSERT INTO " + TableInfo.Quote(table.Name)
+                + " (" + string.Join(", ", columns.Select(c => TableInfo.Quote(c.Name))) + ")"
+                + " VALUES (" + string.Join(", ", columns.Select((c, i) => "@v" + i)) + ")");
         }
     }
 
@@ -465,30 +471,12 @@ namespace SqlSugar
         public int ExecuteCommand()
         {
             var table = TableInfo.Of(typeof(T));
-            var key = table.Key;
-            var columns = table.Columns.Where(c => !c.Column.IsPrimaryKey).ToList();
-            return mDb.Execute(conn =>
-            {
-                int count = 0;
-                using (var tran = conn.BeginTransaction())
-                {
-                    foreach (var one in mList)
-                    {
-                        var cmd = conn.CreateCommand();
-                        cmd.CommandText = "UPDATE " + TableInfo.Quote(table.Name) + " SET "
-                            + string.Join(", ", columns.Select((c, i) => TableInfo.Quote(c.Property.Name) + " = @v" + i))
-                            + " WHERE " + TableInfo.Quote(key.Property.Name) + " = @key";
-                        for (int i = 0; i < columns.Count; i++)
-                        {
-                            TableInfo.AddParameter(cmd, "@v" + i, columns[i].Property.GetValue(one));
-                        }
-                        TableInfo.AddParameter(cmd, "@key", key.Property.GetValue(one));
-                        count += cmd.ExecuteNonQuery();
-                    }
-                    tran.Commit();
-                }
-                return count;
-            });
+            // 主键放在最后，作为WHERE的参数
+            var columns = table.Columns.Where(c => !c.Column.IsPrimaryKey).Select(c => c.Property).Append(table.Key.Property).ToList();
+            var sql = "UPDATE " + TableInfo.Quote(table.Name) + " SET "
+                + string.Join(", ", columns.Take(columns.Count - 1).Select((c, i) => TableInfo.Quote(c.Name) + " = @v" + i))
+                + " WHERE " + TableInfo.Quote(table.Key.Property.Name) + " = @v" + (columns.Count - 1);
+            return mDb.Execute(conn => TableInfo.ExecuteEach(conn, mList, columns, sql));
         }
     }
 

@@ -68,6 +68,10 @@ namespace Ferment4Core
         {
             lock (Lock)
             {
+                if (IsManualRunning && OptName == "输送" && DeviceManager.GetWw(Data.ScaleId).Weight <= Data.Bottom)
+                {
+                    ManualStop(); //输送到达底量
+                }
                 OptJob.Run();
                 TimingJob.Run();
                 AutoJob.Run();

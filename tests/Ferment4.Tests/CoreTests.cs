@@ -46,6 +46,21 @@ namespace Ferment4.Tests
         }
 
         [Fact]
+        public void AManualTransportEndsByItselfAtTheBottomWeight()
+        {
+            Scale.Weight = 400;
+            SaveTank(t => { t.TransportOptList[1].Delay = 0; t.TransportOptList[3].Delay = 0.5; });
+            Assert.Equal("", Task.ManualStart("输送"));
+            Assert.True(IsOpen(FermentData.CODE_PUMP));
+
+            Scale.Weight = Tank.Bottom;
+            WaitFor(() => !Task.IsManualRunning);
+            Assert.True(IsOpen(FermentData.CODE_OUT));
+            WaitFor(() => !IsOpen(FermentData.CODE_OUT) && !IsOpen(FermentData.CODE_TRANSPORT));
+            Assert.False(IsOpen(FermentData.CODE_PUMP));
+        }
+
+        [Fact]
         public void StirrerAndHeaterSwitchTheirChannels()
         {
             Task.StartStir();

@@ -346,13 +346,13 @@ namespace Ferment4.Cards
         {
             try
             {
+                var task = TaskManager.Tasks[mData.Id];
                 var ww = DeviceManager.GetWw(mData.ScaleId);
-                if (ww.Weight <= mData.Bottom)
+                if (ww.Weight <= mData.Bottom && !(task.IsManualRunning && task.OptName == "输送"))
                 {
                     Toast.Show("已达底量");
                     return;
                 }
-                var task = TaskManager.Tasks[mData.Id];
                 string result;
                 if (task.IsManualRunning && task.OptName == "输送")
                 {
@@ -579,20 +579,20 @@ namespace Ferment4.Cards
         {
             try
             {
+                var task = TaskManager.Tasks[mData.Id];
                 var ww = DeviceManager.GetWw(mData.ScaleId);
-                if (ww.IsFault || ww.Weight < mData.HotLevel)
+                if (!task.IsHot && (ww.IsFault || ww.Weight < mData.HotLevel))
                 {
                     Toast.Show(string.Format("要达到{0}KG加热底重。", mData.HotLevel));
                     return;
                 }
 
-                if (mData.AutoHot == 1)
+                if (!task.IsHot && mData.AutoHot == 1)
                 {
                     Toast.Show("已设置自动加热");
                     return;
                 }
 
-                var task = TaskManager.Tasks[mData.Id];
                 if (task.IsHot)
                 {
                     task.StopHot();

@@ -60,6 +60,7 @@ namespace Ferment4.Pages
             }
             catch (Exception ex)
             {
+                DmUI.Toast.Show("加载失败");
             }
         }
 

@@ -218,7 +218,7 @@ namespace Ferment4.Pages
             }
             catch (Exception w)
             {
-
+                Toast.Show("启动失败");
             }
         }
 

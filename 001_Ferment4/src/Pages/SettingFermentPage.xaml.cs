@@ -153,8 +153,8 @@ namespace Ferment4.Pages
             vNo.Text = mData.No.ToString();
             vPhAddr.Text = mData.PhAddr.ToString();
             vHotLevel.Text = mData.HotLevel.ToString();
-            // SwitchDict must hold all seven keys. A missing key throws, and the callers swallow
-            // the exception, leaving the later fields showing old values.
+            // SwitchDict must hold all seven keys. A missing key throws, leaving the later fields
+            // showing old values.
             vOutNum.Text = mData.SwitchDict["OUT"].ToString();
             vWaterNum.Text = mData.SwitchDict["WATER"].ToString();
             vPumpNum.Text = mData.SwitchDict["PUMP"].ToString();
@@ -205,7 +205,7 @@ namespace Ferment4.Pages
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("加载失败");
             }
         }
 
@@ -272,7 +272,7 @@ namespace Ferment4.Pages
                 }
                 mData.No = no;
                 // A parse failure or an empty combo (SelectedIndex -1) throws partway through. The
-                // exception is swallowed, leaving mData partly updated but not stored.
+                // save is reported as failed, leaving mData partly updated but not stored.
                 mData.PhAddr = int.Parse(this.vPhAddr.Text);
                 mData.CtrlId = mCtrl[this.vCtrlId.SelectedIndex].Id;
                 mData.ScaleId = mScale[this.vScaleId.SelectedIndex].Id;
@@ -302,7 +302,7 @@ namespace Ferment4.Pages
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("保存失败");
             }
         }
 

@@ -84,18 +84,23 @@ namespace Ferment4.Widgets
         {
             try
             {
+                bool isSuccess;
                 if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["WATER"]))
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["WATER"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["WATER"]);
                 }
                 else
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["WATER"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["WATER"]);
+                }
+                if (!isSuccess)
+                {
+                    DmUI.Toast.Show("控制失败");
                 }
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("控制失败");
             }
         }
 
@@ -103,18 +108,23 @@ namespace Ferment4.Widgets
         {
             try
             {
+                bool isSuccess;
                 if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["OUT"]))
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["OUT"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["OUT"]);
                 }
                 else
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["OUT"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["OUT"]);
+                }
+                if (!isSuccess)
+                {
+                    DmUI.Toast.Show("控制失败");
                 }
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("控制失败");
             }
         }
 
@@ -122,18 +132,23 @@ namespace Ferment4.Widgets
         {
             try
             {
+                bool isSuccess;
                 if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["REFLUX"]))
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["REFLUX"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["REFLUX"]);
                 }
                 else
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["REFLUX"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["REFLUX"]);
+                }
+                if (!isSuccess)
+                {
+                    DmUI.Toast.Show("控制失败");
                 }
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("控制失败");
             }
         }
 
@@ -141,18 +156,23 @@ namespace Ferment4.Widgets
         {
             try
             {
+                bool isSuccess;
                 if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["PUMP"]))
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["PUMP"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["PUMP"]);
                 }
                 else
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["PUMP"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["PUMP"]);
+                }
+                if (!isSuccess)
+                {
+                    DmUI.Toast.Show("控制失败");
                 }
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("控制失败");
             }
         }
 
@@ -160,18 +180,23 @@ namespace Ferment4.Widgets
         {
             try
             {
+                bool isSuccess;
                 if (DeviceManager.GetZs(mFerment.CtrlId).GetNumStatus(mFerment.SwitchDict["TRANSPORT"]))
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["TRANSPORT"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).CloseNum(mFerment.SwitchDict["TRANSPORT"]);
                 }
                 else
                 {
-                    DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["TRANSPORT"]);
+                    isSuccess = DeviceManager.GetZs(mFerment.CtrlId).OpenNum(mFerment.SwitchDict["TRANSPORT"]);
+                }
+                if (!isSuccess)
+                {
+                    DmUI.Toast.Show("控制失败");
                 }
             }
             catch (Exception ex)
             {
-
+                DmUI.Toast.Show("控制失败");
             }
         }
 

@@ -86,8 +86,8 @@ namespace Ferment4.Widgets
                 this.Close();
             }
             catch (Exception ex)
-            { 
-            
+            {
+                Toast.Show("启动失败");
             }
         }
 

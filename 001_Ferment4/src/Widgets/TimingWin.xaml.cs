@@ -161,6 +161,7 @@ namespace Ferment4.Widgets
             }
             catch (Exception)
             {
+                DmUI.Toast.Show("加载失败");
             }
         }
 
@@ -213,6 +214,7 @@ namespace Ferment4.Widgets
             }
             catch (Exception)
             {
+                DmUI.Toast.Show("保存失败");
             }
         }
 
@@ -248,6 +250,7 @@ namespace Ferment4.Widgets
             }
             catch (Exception)
             {
+                DmUI.Toast.Show("删除失败");
             }
         }
 

@@ -148,6 +148,7 @@ namespace Liquid.Widget
             }
             catch (Exception er)
             {
+                DmUI.Toast.Show("启动失败");
                 return;
             }
         }

@@ -1,7 +1,7 @@
 using Modbus.Device;
 using Modbus.Utility;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace Ferment4Device
 {
@@ -22,7 +22,7 @@ namespace Ferment4Device
         public const int NUM = 11 + 37;
 
         // 记录各个每个通讯号是否打开
-        private Dictionary<int, bool> mNumStatus = new Dictionary<int, bool>();
+        private ConcurrentDictionary<int, bool> mNumStatus = new ConcurrentDictionary<int, bool>();
 
         protected override void BeforeConnect()
         {
@@ -43,7 +43,7 @@ namespace Ferment4Device
 
         public bool GetNumStatus (int num)
         {
-            return mNumStatus.ContainsKey(num) && mNumStatus[num];
+            return mNumStatus.TryGetValue(num, out var isOpen) && isOpen;
         }
 
         /// <summary>
@@ -228,6 +228,7 @@ namespace Ferment4Device
                     {
                         TimeoutError++;
                     }
+                    IsFault = !isSuccess;
                 }
                 debugLog("查询" + num, isSuccess);
                 return isOpen;

@@ -40,7 +40,7 @@ namespace Ferment4
         /// <summary>
         /// 解析阀门名称
         /// </summary>
-        public static string GetSwtichName(string code)
+        public static string GetSwitchName(string code)
         {
             // Codes must match exactly, case included, so "out" or "Pump" return an empty string.
             string result = string.Empty;
@@ -172,13 +172,13 @@ namespace Ferment4
         /// 获取时间
         /// </summary>
         /// <param name="hour">小时</param>
-        /// <param name="minite">分钟</param>
+        /// <param name="minute">分钟</param>
         /// <returns>时间(分钟)</returns>
-        public static int GetTime(int hour, int minite)
+        public static int GetTime(int hour, int minute)
         {
             // GetTime(10, 5) gives 605, reversing the two helpers above; nothing checks ranges, so
             // GetTime(1, 75) gives 135, the same value as GetTime(2, 15).
-            return hour * 60 + minite;
+            return hour * 60 + minute;
         }
     }
 }

@@ -109,9 +109,9 @@ namespace Ferment4Core
             {
                 Auto.IsAlarm(ALARM_SECONDS, ALARM_WEIGHT);
             }
-            if (Auto.ToSupsend)
+            if (Auto.ToSuspend)
             {
-                Auto.ToSupsend = false;
+                Auto.ToSuspend = false;
                 Suspend();
             }
             if (Auto.IsEnd)

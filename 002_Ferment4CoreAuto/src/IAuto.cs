@@ -13,7 +13,7 @@ namespace Ferment4Core.Auto
 
         public DateTime NextTime { get; set; }
 
-        public bool ToSupsend { get; set; }
+        public bool ToSuspend { get; set; }
 
         public FermentModel From { get; set; }
 
@@ -51,7 +51,7 @@ namespace Ferment4Core.Auto
                 if (weightDiff < alarmWeight && weightDiff > -alarmWeight)
                 {
                     IsAlarmError = true;
-                    ToSupsend = true;
+                    ToSuspend = true;
                 }
                 else
                 {

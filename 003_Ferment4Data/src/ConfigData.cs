@@ -23,7 +23,7 @@ namespace Ferment4Data
         {
             var db = GetDb();
             var list = new List<ConfigModel>();
-            list.Add(new ConfigModel() { Key = DB_VERSION, Value = DataManager.VERSON_NO.ToString() });
+            list.Add(new ConfigModel() { Key = DB_VERSION, Value = DataManager.VERSION_NO.ToString() });
             list.Add(new ConfigModel() { Key = AUTO_WATER, Value = 1000.ToString() });
             list.Add(new ConfigModel() { Key = AUTO_MIX, Value = 10.ToString() });
             list.Add(new ConfigModel() { Key = AUTO_TRANSPORT, Value = true.ToString() });

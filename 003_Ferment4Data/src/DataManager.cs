@@ -11,7 +11,7 @@ namespace Ferment4Data
     public class DataManager
     {
         // 当前版本号
-        public const int VERSON_NO = 1;
+        public const int VERSION_NO = 1;
         // 数据库文件名
         public static string Filename = AppDomain.CurrentDomain.BaseDirectory + "ferment4.db";
 
@@ -58,7 +58,7 @@ namespace Ferment4Data
                 .Queryable<ConfigModel>()
                 .Where(it => it.Key == ConfigData.DB_VERSION)
                 .First();
-            int no = VERSON_NO;
+            int no = VERSION_NO;
             if (one == null)
             {
                 ConfigData.AddOne(ConfigData.DB_VERSION, no.ToString());
@@ -68,9 +68,9 @@ namespace Ferment4Data
                 no = int.Parse(one.Value.ToString());
             }
 
-            if (no != VERSON_NO)
+            if (no != VERSION_NO)
             {
-                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSON_NO.ToString());
+                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSION_NO.ToString());
             }
         }
 

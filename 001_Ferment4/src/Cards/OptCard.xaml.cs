@@ -52,7 +52,7 @@ namespace Ferment4.Cards
             mOptList = optList;
             mOpt = opt;
 
-            vTitle.Text = ViewHelper.GetSwtichName(opt.Code);
+            vTitle.Text = ViewHelper.GetSwitchName(opt.Code);
             vWaitSecond.Text = mOpt.Delay.ToString();
         }
 

@@ -19,7 +19,7 @@ namespace Ferment4.Widgets
         double pX;
         double pY;
         double pWidth;
-        double pHight;
+        double pHeight;
         public HotAuto(FermentModel ferment)
         {
             mFerment = ferment;
@@ -33,12 +33,12 @@ namespace Ferment4.Widgets
             pX = x;
             pY = y;
             pWidth = w;
-            pHight = h;
+            pHeight = h;
         }
         private void changeP()
         {
             this.Left = pX + pWidth - this.Width - 20;
-            this.Top = pY + pHight - this.Height - 20;
+            this.Top = pY + pHeight - this.Height - 20;
         }
         /// <summary>
         /// 数字键盘

@@ -1,6 +1,6 @@
 /*
  * Shows one tank's daily timed jobs in a list and edits one of them at a time in the form on the
- * right. mList holds the stored jobs, and Ll holds the matching display rows in the same order.
+ * right. mList holds the stored jobs, and ShowList holds the matching display rows in the same order.
  * mData is the job in the form, and dataToView copies it into the hour and minute fields and a new
  * MakeFermentPage. Saving or deleting writes through TimingData and then calls the tank's
  * TimingJob.Update. loadData then rebuilds the list and selects a row again, so the form always
@@ -35,7 +35,7 @@ namespace Ferment4.Widgets
         /// </summary>
         private TimingModel mData;
         /// <summary>
-        /// Indexed in step with Ll, so a list index is also an mList index.
+        /// Indexed in step with ShowList, so a list index is also an mList index.
         /// </summary>
         private List<TimingModel> mList;
         private UserControl vMakeFeed;
@@ -45,9 +45,9 @@ namespace Ferment4.Widgets
             InitializeComponent();
             vAutoType.Items.Add(ViewHelper.GetTimingAuto(0));
             // loadData clears this first row once the window has loaded.
-            Ll = new ObservableCollection<ShowItem>();
-            vList.ItemsSource = Ll;
-            Ll.Add(new ShowItem() {Nm = "制作液态料",Tm="08:00" });
+            ShowList = new ObservableCollection<ShowItem>();
+            vList.ItemsSource = ShowList;
+            ShowList.Add(new ShowItem() {Nm = "制作液态料",Tm="08:00" });
             vTitle.Text = "定时-" + mFerment.No.ToString() + "号";
            
             Top = 300;
@@ -116,7 +116,7 @@ namespace Ferment4.Widgets
         private void loadData()
         {
             mList = TimingData.GetList(mFerment.Id);
-            Ll.Clear();
+            ShowList.Clear();
             if (mList.Count==0)
             {
                 // With no stored jobs the form opens straight on a new job.
@@ -134,7 +134,7 @@ namespace Ferment4.Widgets
                     index = i;
                 }
                 // Shows StartTime as hh:mm, e.g. 485 gives 485/60 = 8 and 485%60 = 5, so "08:05".
-                Ll.Add(new ShowItem() { Nm = ViewHelper.GetTimingAuto(mList[i].AutoType), Tm = $"{mList[i].StartTime / 60:D2}:{mList[i].StartTime % 60:D2}" });
+                ShowList.Add(new ShowItem() { Nm = ViewHelper.GetTimingAuto(mList[i].AutoType), Tm = $"{mList[i].StartTime / 60:D2}:{mList[i].StartTime % 60:D2}" });
             }
             // When the index changes, vList_SelectionChanged loads that mList entry into mData and
             // rebuilds the form.
@@ -218,7 +218,7 @@ namespace Ferment4.Widgets
             }
         }
 
-        public ObservableCollection<ShowItem> Ll
+        public ObservableCollection<ShowItem> ShowList
         {
             get;set;
         }

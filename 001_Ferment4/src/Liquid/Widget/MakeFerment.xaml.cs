@@ -46,7 +46,7 @@ namespace Liquid.Widget
         /// <summary>
         /// 创建时父窗体容器高度
         /// </summary>
-        double pHight;
+        double pHeight;
 
         /// <summary>
         /// 初始化制作发酵水页面
@@ -79,7 +79,7 @@ namespace Liquid.Widget
             pX = x;
             pY = y;
             pWidth = w;
-            pHight = h;
+            pHeight = h;
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Liquid.Widget
             // 1000 - 400 - 20 = 680, leaving the window's right edge 20 in from the parent's right
             // edge; Top works the same way with the heights.
             Left = pX + pWidth - Width - 20;
-            Top = pY + pHight - Height - 20;
+            Top = pY + pHeight - Height - 20;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@
  * error. GetHour and GetMinute split a minute count that GetTime builds back up.
  */
 using Ferment4Core.Auto;
+using Ferment4Data;
 
 namespace Ferment4
 {
@@ -23,13 +24,13 @@ namespace Ferment4
             switch (kind)
             {
                 // These indexes match the order of the kind items added in the ComSave dialog.
-                case 0:
+                case ComData.KIND_CTRL:
                     result = "控制";
                     break;
-                case 1:
+                case ComData.KIND_SCALE:
                     result = "称重";
                     break;
-                case 2:
+                case ComData.KIND_COLLECTOR:
                     result = "采集";
                     break;
             }
@@ -104,7 +105,7 @@ namespace Ferment4
             {
                 // 0 is the only mapped timing type and gets the same name that GetAutoName gives
                 // AutoKind.MakeFerment.
-                case 0:
+                case TimingData.TYPE_MAKE_FERMENT:
                     result = "制作发酵水";
                     break;
              

@@ -40,7 +40,7 @@ namespace Ferment4.Cards
             vKind.Text = string.Format("种类：{0}", ViewHelper.GetComKind(mData.Kind));
             vCom.Text = string.Format("串口：{0}", mData.Com);
             // Hidden rather than Collapsed, so the icon row keeps the same layout for every kind.
-            if (mData.Kind == 0)
+            if (mData.Kind == ComData.KIND_CTRL)
             {
                 vDebug.Visibility = Visibility.Visible;
             }
@@ -102,7 +102,7 @@ namespace Ferment4.Cards
         private void vDebug_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Checked again here, not just by hiding the icon.
-            if (mData.Kind == 0)
+            if (mData.Kind == ComData.KIND_CTRL)
             {
                 DeviceZw w = new DeviceZw();
                 w.SetData(mData);

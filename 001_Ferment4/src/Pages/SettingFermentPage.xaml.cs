@@ -186,17 +186,17 @@ namespace Ferment4.Pages
         {
             try
             {
-                mCtrl = ComData.GetList(0);
+                mCtrl = ComData.GetList(ComData.KIND_CTRL);
                 foreach (var i in mCtrl)
                 {
                     this.vCtrlId.Items.Add(i.No);
                 }
-                mScale = ComData.GetList(1);
+                mScale = ComData.GetList(ComData.KIND_SCALE);
                 foreach (var i in mScale)
                 {
                     this.vScaleId.Items.Add(i.No);
                 }
-                mCollector = ComData.GetList(2);
+                mCollector = ComData.GetList(ComData.KIND_COLLECTOR);
                 foreach (var i in mCollector)
                 {
                     this.vCollectorId.Items.Add(i.No);

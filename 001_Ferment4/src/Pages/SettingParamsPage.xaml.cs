@@ -96,8 +96,8 @@ namespace Ferment4.Pages
 
             // Option 0 goes to the start panel and 1 to the stop panel; steps with any other
             // Option appear in neither.
-            List<FermentModel.Opt> listStart = list.Where(t => t.Option == 0).ToList();
-            List<FermentModel.Opt> listStop = list.Where(t => t.Option == 1).ToList();
+            List<FermentModel.Opt> listStart = list.Where(t => t.Option == FermentData.OPTION_START).ToList();
+            List<FermentModel.Opt> listStop = list.Where(t => t.Option == FermentData.OPTION_STOP).ToList();
             
             foreach(FermentModel.Opt o in listStart)
             {

@@ -43,7 +43,7 @@ namespace Ferment4.Widgets
         {
             mFerment = ferment;
             InitializeComponent();
-            vAutoType.Items.Add(ViewHelper.GetTimingAuto(0));
+            vAutoType.Items.Add(ViewHelper.GetTimingAuto(TimingData.TYPE_MAKE_FERMENT));
             // loadData clears this first row once the window has loaded.
             ShowList = new ObservableCollection<ShowItem>();
             vList.ItemsSource = ShowList;
@@ -75,7 +75,7 @@ namespace Ferment4.Widgets
         private void add()
         {
             mData = new TimingModel();
-            mData.AutoType = 0;
+            mData.AutoType = TimingData.TYPE_MAKE_FERMENT;
             // Minutes after midnight, so 360 is 06:00.
             mData.StartTime = 360;
             mData.FermentId = mFerment.Id;

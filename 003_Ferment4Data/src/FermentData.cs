@@ -132,7 +132,6 @@ namespace Ferment4Data
         /* 是否可以删除 */
         public static bool CanDel(int id)
         {
-            var db = GetDb();
             return true;
         }
 

@@ -90,7 +90,7 @@ namespace Ferment4.Pages
         public void ChangeTip()
         {
             var auto = new MakeFermentAuto() { Data = GetData() };
-            ((IAuto)auto).From = mFerment!;
+            auto.From = mFerment!;
             auto.Calc();
             this.IsWeightOver = auto.IsWeightOver;
             if (auto.IsWeightOver)

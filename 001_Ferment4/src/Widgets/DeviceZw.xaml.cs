@@ -97,7 +97,7 @@ namespace Ferment4.Widgets {
                 // loop stops at the first OpenNum that returns false, and later channels are not
                 // touched.
                 for (ushort i = 0; i < total; i++) {
-                    if (!DeviceManager.GetZs(mData.Id).OpenNum((ushort)(i + 1))) {
+                    if (!DeviceManager.GetZs(mData.Id).OpenNum(i + 1)) {
                         break;
                     }
                 }
@@ -108,7 +108,7 @@ namespace Ferment4.Widgets {
             try {
                 var total = ushort.Parse(vTotal.Text);
                 for (ushort i = 0; i < total; i++) {
-                    if (!DeviceManager.GetZs(mData.Id).CloseNum((ushort)(i + 1))) {
+                    if (!DeviceManager.GetZs(mData.Id).CloseNum(i + 1)) {
                         break;
                     }
                 }

@@ -51,7 +51,7 @@ namespace Ferment4.Widgets
             numKey.SetPlace(place);
             numKey.SetMin(min);
             numKey.SetMax(max);
-            numKey.Ok += new Action<System.Windows.Forms.Control, double>((s, w) =>
+            numKey.Ok += (s, w) =>
             {
                 (control as TextBlock).Text = w.ToString();
                 if (control == vLow)
@@ -64,7 +64,7 @@ namespace Ferment4.Widgets
                 }
                 FermentData.ToEdit(mFerment);
                 numKey.Close();
-            });
+            };
             numKey.ShowDialog();
         }
         private void vClose_Click(object sender, MouseButtonEventArgs e)

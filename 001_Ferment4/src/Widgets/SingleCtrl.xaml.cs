@@ -56,10 +56,10 @@ namespace Ferment4.Widgets
             updateView();
             mTimer = new System.Windows.Threading.DispatcherTimer();
             mTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
-            mTimer.Tick += new EventHandler((w, t) =>
+            mTimer.Tick += (w, t) =>
             {
                 updateView();
-            });
+            };
             mTimer.Start();
         }
 

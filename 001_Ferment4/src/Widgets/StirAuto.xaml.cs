@@ -52,11 +52,11 @@ namespace Ferment4.Widgets
             numKey.SetPlace(place);
             numKey.SetMin(min);
             numKey.SetMax(max);
-            numKey.Ok += new Action<System.Windows.Forms.Control, double>((s, w) =>
+            numKey.Ok += (s, w) =>
             {
                 (control as TextBlock).Text = w.ToString();
                 numKey.Close();
-            });
+            };
             numKey.ShowDialog();
         }
         private void vClose_Click(object sender, MouseButtonEventArgs e)

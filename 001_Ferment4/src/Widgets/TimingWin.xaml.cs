@@ -38,7 +38,7 @@ namespace Ferment4.Widgets
         /// Indexed in step with ShowList, so a list index is also an mList index.
         /// </summary>
         private List<TimingModel> mList;
-        private UserControl vMakeFeed;
+        private MakeFermentPage vMakeFeed;
         public TimingWin(FermentModel ferment)
         {
             mFerment = ferment;
@@ -88,7 +88,7 @@ namespace Ferment4.Widgets
             // A fresh page for every job, so no recipe values carry over; vSave reads this
             // instance.
             vMakeFeed = new MakeFermentPage();
-            ((vMakeFeed as MakeFermentPage)).SetFerment(mFerment);
+            vMakeFeed.SetFerment(mFerment);
             vAuto.Child = vMakeFeed;
 
             vHour.Text = ViewHelper.GetHour(mData.StartTime).ToString();
@@ -102,7 +102,7 @@ namespace Ferment4.Widgets
                 vDelete.Visibility = Visibility.Collapsed;
                 vHead.Background = Brushes.Green;
                 vHeadName.Text = "增加定时";
-                (vMakeFeed as MakeFermentPage).SetDataDefault();
+                vMakeFeed.SetDataDefault();
             }
             else
             {
@@ -110,7 +110,7 @@ namespace Ferment4.Widgets
                 vHeadName.Text = "编辑定时";
                 vDelete.Visibility = Visibility.Visible;
                 var data = MakeFermentAutoData.GetObject(mData.Auto);
-                (vMakeFeed as MakeFermentPage).SetData(data);
+                vMakeFeed.SetData(data);
             }
         }
         private void loadData()
@@ -185,12 +185,12 @@ namespace Ferment4.Widgets
             try
             {
                 // Nothing is stored when the recipe is over the tank's capacity.
-                if ((vMakeFeed as MakeFermentPage).IsWeightOver)
+                if (vMakeFeed.IsWeightOver)
                 {
                     DmUI.Toast.Show("超出容量。");
                     return;
                 }
-                var data = (vMakeFeed as MakeFermentPage).GetData();
+                var data = vMakeFeed.GetData();
                 mData.Auto = data.GetData();
                 mData.StartTime = ViewHelper.GetTime(int.Parse(vHour.Text), int.Parse(vMinute.Text));
                 mData.AutoType = vAutoType.SelectedIndex;
@@ -209,7 +209,7 @@ namespace Ferment4.Widgets
                 // now stored.
                 Ferment4Core.TaskManager.Tasks[mFerment.Id].TimingJob.Update();
                 DmUI.Toast.Show("保存成功");
-                (vMakeFeed as MakeFermentPage).SaveHistory();
+                vMakeFeed.SaveHistory();
                 loadData();
             }
             catch (Exception)
